@@ -1,0 +1,8 @@
+namespace Fenbevel.Interfaces {
+    public interface IWriteResultListener {
+        /// <summary>
+        /// Called when a write has finished successfully.
+        /// </summary>
+        void onResult();
+    }
+}
