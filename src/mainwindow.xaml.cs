@@ -16,8 +16,6 @@ using Fenbevel.Files;
 using System.IO;
 using System.Threading;
 using System.Windows.Interop;
-using Fenbevel.Files.IhexFormat;
-using Fenbevel.APrInterface;
 using Fenbevel.Chip;
 
 namespace Fenbevel
