@@ -18,7 +18,8 @@ namespace Fenbevel.Chip {
 
 namespace Fenbevel.Hardware {
     /// <summary>
-    /// Thrown by Write and Read when the run flag is cleared part way through.
+    /// Thrown by nothing: Write and Read throw Fenbevel.InterruptException when the run flag is
+    /// cleared part way through.
     /// </summary>
     class InterruptException : Exception {
 

@@ -288,7 +288,7 @@ namespace Fenbevel.Hardware {
             //отправляем данные ячейками по OP_LENGTH байти
             for(int i = 0; i < n; i++) {
                 if(!flag.isRunning) {
-                    throw new InterruptException();
+                    throw new Fenbevel.InterruptException();
                 }
                 //загружаем параметр - старшие биты адреса 0xFF*?
                 this.txBuf[0x25] = (byte)(hiaddr | i);
@@ -326,7 +326,7 @@ namespace Fenbevel.Hardware {
             //принимаем данные по OP_LENGTH байт из ответа (последние 256 байт) в массив данных
             for(int i = 0; i < n; i++) {
                 if(!flag.isRunning) {
-                    throw new InterruptException();
+                    throw new Fenbevel.InterruptException();
                 }
                 //цикл отправки команды
                 if(!getDevReply()) {

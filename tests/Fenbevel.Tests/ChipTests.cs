@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Fenbevel.Chip;
 using Fenbevel.Hardware;
 using Fenbevel.Interfaces;
@@ -151,6 +152,31 @@ namespace Fenbevel.Tests
 
             Assert.Equal("fail " + RunAction.write, listener.Ended());
             Assert.Contains("message " + MessageType.overwrite, listener.Events);
+        }
+
+        [Fact]
+        public void StopBreaksARunningRead()
+        {
+            Drives.PlugIn(Drives.RT5, 1);
+            var listener = new Listener();
+            var ic = rt5(1, listener);
+            var reading = new ManualResetEventSlim();
+            // Holds the read inside its first switch to 3.3 V until Stop has cleared the run flag.
+            listener.OnUcc = ucc =>
+            {
+                if (ucc == Ucc._3_3 && !reading.IsSet)
+                {
+                    reading.Set();
+                    SpinWait.SpinUntil(() => !ic.IsRunning);
+                }
+            };
+            ic.onChecked(true);
+
+            ic.Read();
+            Assert.True(reading.Wait(TimeSpan.FromSeconds(60)));
+            ic.Stop();
+
+            Assert.Equal("break " + RunAction.read, listener.Ended());
         }
     }
 }
