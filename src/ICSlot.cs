@@ -60,6 +60,7 @@ namespace Fenbevel
             view.DetectListener = programmator;
             view.MemoryInterface = ic;
             view.HexOpener = hexopener;
+            view.Dispatcher.Invoke(() => view.Number = programmator.GetNumber());
 
             // Detection runs last, after every listener is set, so the first detection results
             // already reach the view.
