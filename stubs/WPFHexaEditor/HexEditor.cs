@@ -1,8 +1,8 @@
 // Stand-in for the WPFHexaEditor package (not served here): only the members that MainWindow calls.
 // It holds the bytes of the stream it is given and shows them as hex rows, an offset and 16 bytes
 // a row.
+using System;
 using System.IO;
-using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Media;
 
@@ -32,8 +32,8 @@ namespace WpfHexaEditor
                 rows.Items.Clear();
                 for (int offset = 0; offset < bytes.Length; offset += ROW_LENGTH)
                 {
-                    var row = bytes.Skip(offset).Take(ROW_LENGTH).Select(b => b.ToString("X2"));
-                    rows.Items.Add(offset.ToString("X8") + "  " + string.Join(" ", row));
+                    var row = BitConverter.ToString(bytes, offset, Math.Min(ROW_LENGTH, bytes.Length - offset));
+                    rows.Items.Add(offset.ToString("X8") + "  " + row.Replace('-', ' '));
                 }
             }
         }
