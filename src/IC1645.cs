@@ -225,8 +225,8 @@ namespace Fenbevel
                 }
                 catch (InterruptException)
                 {
-                    notifyBreak(RunAction.write);
-                    return false;
+                    // writeIC reports the break.
+                    throw;
                 }
                 if (!success)
                 {
@@ -493,6 +493,7 @@ namespace Fenbevel
                 return;
             }
 
+            IsRunning = true;
             runThread = new Thread(readIC);
             runThread.IsBackground = true;
             runThread.Start();
@@ -519,6 +520,7 @@ namespace Fenbevel
                 throw new NotLoadedException();
             }
 
+            IsRunning = true;
             runThread = new Thread(() => writeIC(Memory));
             runThread.IsBackground = true;
             runThread.Start();
@@ -546,6 +548,7 @@ namespace Fenbevel
                 throw new NotLoadedException();
             }
 
+            IsRunning = true;
             runThread = new Thread(() => verifyIC(Memory));
             runThread.IsBackground = true;
             runThread.Start();

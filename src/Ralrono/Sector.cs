@@ -178,9 +178,12 @@ namespace Ralrono
 
                 if (flag) //Эти два разных эрея совпали, это наше устройство
                 {
-                    // The matching handle stays open in _hDevice and is released only by Close().
-                    // Every other probed handle is closed below.
+                    // The matching handle stays open in _hDevice and is released by Close() or by
+                    // the next detection. Every other probed handle is closed below.
+                    if (_isConnected)
+                        CloseHandle(_hDevice);
                     _hDevice = hndl;
+                    _isConnected = true;
                     // The event is raised directly, so a handler must be attached before detection
                     // runs.
                     DeviceDetected(true);
@@ -250,8 +253,8 @@ namespace Ralrono
         /// <returns></returns>
         public bool Close()
         {
-            // Releases the handle kept by DetectDeivceHandle. Call it once per successful
-            // detection.
+            // Releases the handle kept by the last successful DetectDeivceHandle. Call it once
+            // after that detection.
             bool q = CloseHandle(_hDevice);
             if (q)
                 _isConnected = false;
@@ -309,7 +312,7 @@ namespace Ralrono
         //Чтение массива байт startbyte - номер начального байта, length - количество байт для чтения
         public unsafe bool ReadBytes(ref byte[] bytearr, UInt32 startbyte, int length)
         {
-            if (bytearr == null)
+            if (bytearr == null || bytearr.Length < length)
                 bytearr = new byte[length];
             else
                 Array.Clear(bytearr, 0, bytearr.Length); //Очищаем массив

@@ -59,11 +59,29 @@ namespace Fenbevel.Tests
             Assert.True(new prog_rt5(0, log).IsAnyDeviceConnected());
 
             var plugged = new Listener();
-            rt5(3, plugged);
+            var prg = new prog_rt5(3, log);
+            socket(prg, new RT5(prg, log), plugged);
             Assert.Equal(UsbState.connected, plugged.Usb);
+            Assert.True(prg.IsConnected);
             var missing = new Listener();
             rt5(8, missing);
             Assert.Equal(UsbState.error, missing.Usb);
+        }
+
+        [Fact]
+        public void ReadBytesGivesAShortArrayTheLengthAsked()
+        {
+            Drives.PlugIn(Drives.RT4, 1);
+            var sector = new Ralrono.Sector(Drives.RT4 + 1);
+            sector.DeviceDetected += found => { };
+            Assert.True(sector.DetectDeivceHandle());
+            var bytes = new byte[16];
+
+            Assert.True(sector.ReadBytes(ref bytes, 0xE00, 512));
+
+            Assert.Equal(512, bytes.Length);
+            Assert.Equal((byte)Drives.RT4[0], bytes[0]);
+            sector.Close();
         }
 
         [Fact]
@@ -177,6 +195,34 @@ namespace Fenbevel.Tests
             ic.Stop();
 
             Assert.Equal("break " + RunAction.read, listener.Ended());
+        }
+
+        [Fact]
+        public void StopDuringTheWriteVerificationReportsOnlyTheBreak()
+        {
+            Drives.PlugIn(Drives.RT4, 1);
+            var listener = new Listener();
+            var prg = new prog_rt4(1, log);
+            var ic = socket(prg, new RT4(prg, listener), listener);
+            var verifying = new ManualResetEventSlim();
+            // Holds the write after its first verification read until Stop has cleared the run flag.
+            listener.OnLog = text =>
+            {
+                if (text.StartsWith("ver i=0") && !verifying.IsSet)
+                {
+                    verifying.Set();
+                    SpinWait.SpinUntil(() => !ic.IsRunning);
+                }
+            };
+            ic.onChecked(true);
+            ic.onLoad(image(2048));
+
+            ic.Write();
+            Assert.True(verifying.Wait(TimeSpan.FromSeconds(60)));
+            ic.Stop();
+
+            Assert.Equal("break " + RunAction.write, listener.Ended());
+            Assert.DoesNotContain("fail " + RunAction.write, listener.Events);
         }
     }
 }

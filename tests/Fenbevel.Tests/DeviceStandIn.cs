@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using Fenbevel.Hardware;
 using Fenbevel.Interfaces;
+using Fenbevel.Loggers;
 using Xunit;
 
 namespace Fenbevel.Tests
@@ -68,16 +69,18 @@ namespace Fenbevel.Tests
     }
 
     /// <summary>
-    /// Records what a chip and its programmator report, as the socket's View receives it.
+    /// Records what a chip and its programmator report, as the socket's View receives it, and
+    /// hands the chip's debug log lines to OnLog.
     /// </summary>
     class Listener : IActionListener, IReadResultListener, IWriteResultListener, IVerificationResultListener,
-                     IMessageListener, IProgressListener, IUccListener, IUsbStateListener
+                     IMessageListener, IProgressListener, IUccListener, IUsbStateListener, Ilog
     {
         public readonly List<string> Events = new List<string>();
         public byte[] ReadData;
         public List<VError> Errors;
         public UsbState Usb;
         public Action<Ucc> OnUcc = ucc => { };
+        public Action<string> OnLog = text => { };
         readonly ManualResetEventSlim ended = new ManualResetEventSlim();
 
         void record(string e, bool end)
@@ -98,6 +101,13 @@ namespace Fenbevel.Tests
         public void onProgress(float progress) { }
         public void onUccSwitch(Ucc uprog) { OnUcc(uprog); }
         public void onUsbState(UsbState state, byte prog_number) { Usb = state; }
+        public bool showDbg { get; set; }
+        public void logdbg(byte id, string text) { OnLog(text); }
+        public void loginfi(byte id, string text) { }
+        public void loginfo(byte id, string text) { }
+        public void logerr(byte id, string text) { }
+        public void logok(byte id, string text) { }
+        public void clear() { }
 
         /// <summary>
         /// Waits for the operation's last report and returns it.
