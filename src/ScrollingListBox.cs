@@ -17,6 +17,7 @@ namespace Fenbevel
         /// </summary>
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
+            base.OnItemsChanged(e);
             Action action = () =>
             {
                 this.Items.MoveCurrentToLast();

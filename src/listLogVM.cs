@@ -55,15 +55,21 @@ namespace Fenbevel
             {
                 var sb = new System.Text.StringBuilder();
                 // Joins every message text into one string, one line per message.
-                foreach (var item in Messages)
+                lock (lockObj)
                 {
-                    sb.AppendLine(item.Text);
+                    foreach (var item in Messages)
+                    {
+                        sb.AppendLine(item.Text);
+                    }
                 }
                 Clipboard.SetText(sb.ToString());
             });
             clearCommand = new MenuCommand(() =>
             {
-                Messages.Clear();
+                lock (lockObj)
+                {
+                    Messages.Clear();
+                }
             });
             Messages = new ObservableCollection<logItem>();
             // Must run after Messages is assigned; a collection set later through the setter is

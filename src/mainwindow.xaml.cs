@@ -152,6 +152,7 @@ namespace Fenbevel
         /// loop checks for null.
         /// </summary>
         private ICSlot[] slots = new ICSlot[8];
+        private DType slotsType = DType.UNDEF;
 
         private Logger mlogger = Logger.getInstance();
         private Ilog log;
@@ -223,9 +224,17 @@ namespace Fenbevel
                             break;
                         }
                 }
-                // Slots are rebuilt for the type just found; with UNDEF the old ICSlot objects
+                // Slots are rebuilt on the UI thread, and only for a type they were not built for;
+                // with UNDEF or the same type the old ICSlot objects, their data and running jobs
                 // stay in the array unchanged.
-                initSlots();
+                this.Dispatcher.Invoke(() =>
+                {
+                    if (DeviceType != DType.UNDEF && DeviceType != slotsType)
+                    {
+                        slotsType = DeviceType;
+                        initSlots();
+                    }
+                });
                 detect();
 
             });
@@ -617,8 +626,7 @@ namespace Fenbevel
         }
 
         /// <summary>
-        /// hasErr is true on success, despite its name. Cancelling the dialog also shows the
-        /// failure message.
+        /// hasErr is true on success, despite its name. Cancelling the dialog shows nothing.
         /// </summary>
         private void ButtonHexSave_Click(object sender, RoutedEventArgs e)
         {            
@@ -642,7 +650,7 @@ namespace Fenbevel
                 }
             }
             else
-                hasErr = false;
+                return;
 
             if (!hasErr)
                 new errMsg("Не удалось сохранить файл.").Show(errMsg.Buttons.ok);

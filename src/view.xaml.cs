@@ -236,8 +236,8 @@ namespace Fenbevel
         {
             Action action = () =>
             {
-                // Sets indeterminate mode and clears the text whether the bar is shown or hidden.
-                progressBar.IsIndeterminate = true;
+                // Resets the bar to 0 and clears the text whether the bar is shown or hidden.
+                progressBar.IsIndeterminate = false;
                 progressBar.Value = 0;
                 tbProgress.Foreground = Brushes.White;
                 tbProgress.Text = "";
