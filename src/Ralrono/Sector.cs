@@ -181,7 +181,7 @@ namespace Ralrono
                     // The matching handle stays open in _hDevice and is released by Close() or by
                     // the next detection. Every other probed handle is closed below.
                     if (_isConnected)
-                        CloseHandle(_hDevice);
+                        Close();
                     _hDevice = hndl;
                     _isConnected = true;
                     // The event is raised directly, so a handler must be attached before detection
