@@ -205,8 +205,8 @@ namespace Fenbevel
 
             //Начало верификации
             byte[] read = new byte[data.Length];
-            // egg only sums the mismatch counts for this round.
-            int egg = 0;
+            // roundErrors only sums the mismatch counts for this round.
+            int roundErrors = 0;
             for (int i = 0; i < n; i++)
             {
                 bool success = false;
@@ -221,7 +221,7 @@ namespace Fenbevel
                     logdbg(s);
 
                     if (errors > 0)
-                        egg += errors;
+                        roundErrors += errors;
                 }
                 catch (InterruptException)
                 {
@@ -240,14 +240,14 @@ namespace Fenbevel
                 }
             }
 
-            int bitco = 0;
-            float q = 0;
+            int bitErrors = 0;
+            float progress = 0;
             // Comparing with a freshly zeroed array of the same length yields an entry only where
-            // a mismatch bit is set. q is passed on as progress.
-            List<VError> errorList = Verification.getList(read, new byte[data.Length], ref bitco, ref q);
+            // a mismatch bit is set. progress is passed on.
+            List<VError> errorList = Verification.getList(read, new byte[data.Length], ref bitErrors, ref progress);
 
-            logdbg(string.Format("Ошибок:{0}", bitco));
-            notifyProgress(q);
+            logdbg(string.Format("Ошибок:{0}", bitErrors));
+            notifyProgress(progress);
             if (errorList.Count == 0)
             {
                 return true;

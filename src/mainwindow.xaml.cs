@@ -626,14 +626,14 @@ namespace Fenbevel
         }
 
         /// <summary>
-        /// hasErr is true on success, despite its name. Cancelling the dialog shows nothing.
+        /// Cancelling the dialog shows nothing.
         /// </summary>
         private void ButtonHexSave_Click(object sender, RoutedEventArgs e)
         {            
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Filter = "(*.bin)|*.bin";
             saveFileDialog.RestoreDirectory = true;
-            bool hasErr = true;
+            bool saved = true;
             if (saveFileDialog.ShowDialog() == true)
             {
                 try
@@ -646,13 +646,13 @@ namespace Fenbevel
                 }
                 catch (Exception)
                 {
-                    hasErr = false;
+                    saved = false;
                 }
             }
             else
                 return;
 
-            if (!hasErr)
+            if (!saved)
                 new errMsg("Не удалось сохранить файл.").Show(errMsg.Buttons.ok);
 
         }

@@ -303,8 +303,8 @@ namespace Fenbevel
         bool openfile()
         {
             var data = new byte[0];
-            var diaryPath = string.Empty;
-            if (FileOpener.Open(ref diaryPath, ref data))
+            var filePath = string.Empty;
+            if (FileOpener.Open(ref filePath, ref data))
             {
                 try
                 {
@@ -326,7 +326,7 @@ namespace Fenbevel
                 }
                 // Set only after a successful load; a rejected file leaves the previous name in
                 // place.
-                FileName = diaryPath;
+                FileName = filePath;
             }
             else
             {
@@ -490,11 +490,11 @@ namespace Fenbevel
             toggleCheckButton(true);
         }
 
-        public void onResult(List<VError> errLlst, int biterrs)
+        public void onResult(List<VError> errList, int biterrs)
         {
             toggleProgress(false);
             // Verification succeeds only when there are no mismatched bytes.
-            showResult(errLlst.Count == 0);
+            showResult(errList.Count == 0);
             toggleCheckButton(true);
         }
 

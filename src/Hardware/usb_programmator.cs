@@ -197,9 +197,9 @@ namespace Fenbevel.Hardware {
             return retval;
         }
 
-        private void Sector_DeviceDetected(bool obj) {
-            logdbg("Detected=" + obj);
-            if(obj) {
+        private void Sector_DeviceDetected(bool detected) {
+            logdbg("Detected=" + detected);
+            if(detected) {
                 notifyUsb(UsbState.connected);
             } else {
                 notifyUsb(UsbState.error);
@@ -344,7 +344,7 @@ namespace Fenbevel.Hardware {
 
         public override void Detect() {
             this.logdbg("Detect?");
-            this.sector.DetectDeivceHandle();
+            this.sector.DetectDeviceHandle();
         }
 
         public bool IsAnyDeviceConnected() {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Fenbevel.Interfaces {
     public interface IVerificationResultListener {
         /// <summary>
-        /// errLlst holds the mismatching bytes; biterrs is a bit-level error count.
+        /// errList holds the mismatching bytes; biterrs is a bit-level error count.
         /// </summary>
-        void onResult(List<VError> errLlst, int biterrs);
+        void onResult(List<VError> errList, int biterrs);
     }
 }

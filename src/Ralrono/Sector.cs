@@ -141,7 +141,7 @@ namespace Ralrono
         /// </summary>
         /// <returns></returns>
         // Функция для получения дескриптора устройства
-        public unsafe bool DetectDeivceHandle()
+        public unsafe bool DetectDeviceHandle()
         {
             // Raw physical drive paths are used, so reads and writes bypass any file system on the
             // drive.
@@ -253,13 +253,13 @@ namespace Ralrono
         /// <returns></returns>
         public bool Close()
         {
-            // Releases the handle kept by the last successful DetectDeivceHandle. Call it once
+            // Releases the handle kept by the last successful DetectDeviceHandle. Call it once
             // after that detection.
-            bool q = CloseHandle(_hDevice);
-            if (q)
+            bool closed = CloseHandle(_hDevice);
+            if (closed)
                 _isConnected = false;
 
-            return q;
+            return closed;
         }
 
         public event Action<bool> DeviceDetected;
@@ -346,10 +346,10 @@ namespace Ralrono
             }
 
             SetFilePointer(_hDevice, SECTOR_SIZE * SECTOR_NUMBER, 0, FILE_BEGIN); //Перемещаемся на нужный нам сектор
-            int numWritte = 0; //Количество записанных байтов
+            int numWritten = 0; //Количество записанных байтов
             fixed (byte* lpSector = bytearr) //Указатель на массив данных
             {
-                if (!WriteFile(_hDevice, lpSector, SECTOR_SIZE, &numWritte, 0)) //Запись 512 байт из этого массива
+                if (!WriteFile(_hDevice, lpSector, SECTOR_SIZE, &numWritten, 0)) //Запись 512 байт из этого массива
                 {
                     return false;
                 }

@@ -74,7 +74,7 @@ namespace Fenbevel.Tests
             Drives.PlugIn(Drives.RT4, 1);
             var sector = new Ralrono.Sector(Drives.RT4 + 1);
             sector.DeviceDetected += found => { };
-            Assert.True(sector.DetectDeivceHandle());
+            Assert.True(sector.DetectDeviceHandle());
             var bytes = new byte[16];
 
             Assert.True(sector.ReadBytes(ref bytes, 0xE00, 512));

@@ -96,7 +96,7 @@ namespace Fenbevel.Tests
         public void onBreak(RunAction action) { record("break " + action, true); }
         void IReadResultListener.onResult(byte[] data) { ReadData = data; record("read", true); }
         void IWriteResultListener.onResult() { record("written", true); }
-        public void onResult(List<VError> errLlst, int biterrs) { Errors = errLlst; record("verified", true); }
+        public void onResult(List<VError> errList, int biterrs) { Errors = errList; record("verified", true); }
         public void onMessage(MessageType message) { record("message " + message, false); }
         public void onProgress(float progress) { }
         public void onUccSwitch(Ucc uprog) { OnUcc(uprog); }
