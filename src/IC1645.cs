@@ -61,7 +61,7 @@ namespace Fenbevel
             // Supply is switched off before the failure is reported, and IsRunning is cleared
             // last.
             disableUcc();
-            notifyFail(Interfaces.RunAction.read);
+            notifyFail(RunAction.read);
             IsRunning = false;
         }
         /// <summary>
@@ -70,7 +70,7 @@ namespace Fenbevel
         private void wrErr()
         {
             disableUcc();
-            notifyFail(Interfaces.RunAction.write);
+            notifyFail(RunAction.write);
             IsRunning = false;
         }
         /// <summary>
@@ -79,7 +79,7 @@ namespace Fenbevel
         private void verErr()
         {
             disableUcc();
-            notifyFail(Interfaces.RunAction.verify);
+            notifyFail(RunAction.verify);
             IsRunning = false;
         }
         /// <summary>
@@ -136,13 +136,13 @@ namespace Fenbevel
             catch (ArgumentException)
             {
                 notifyMessage(MessageType.illegal_data_size); //Уведомление
-                log.logerr(prg.GetNumber(), "Ошибка " + 200);
+                log.logerr(prg.GetNumber(), "Ошибка " + (int)MessageType.illegal_data_size);
                 return false;
             }
             catch (OverwriteException)
             {
                 notifyMessage(MessageType.overwrite); //Уведомление
-                log.logerr(prg.GetNumber(), "Ошибка " + 201);
+                log.logerr(prg.GetNumber(), "Ошибка " + (int)MessageType.overwrite);
                 return false;
             }
 
@@ -192,7 +192,7 @@ namespace Fenbevel
             if (cntr <= 0) //Если больше нет повторений, бросить ошибку
             {
                 notifyMessage(MessageType.attempts_exceeded);
-                log.logerr(prg.GetNumber(), "Ошибка " + 202);
+                log.logerr(prg.GetNumber(), "Ошибка " + (int)MessageType.attempts_exceeded);
                 return false;
             }
 
@@ -217,8 +217,7 @@ namespace Fenbevel
                     success = rd_verify(data, out x, ref errors);
 
 
-                    string s = String.Format("ver i={0}, errs={1}", i, errors);
-                    logdbg(s);
+                    logdbg(String.Format("ver i={0}, errs={1}", i, errors));
 
                     if (errors > 0)
                         roundErrors += errors;

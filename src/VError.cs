@@ -22,7 +22,7 @@ namespace Fenbevel
             byte xored = (byte)(actval ^ expval);
             // Overwritten when the actual byte has a 1 where the expected byte has a 0. For
             // example exp 0x0F and act 0x1F gives xored 0x10, and act & 0x10 is not zero.
-            this.isOverwritten = ((actval & xored) == 0) ? false : true;
+            this.isOverwritten = (actval & xored) != 0;
             this.bitErrors = getBitErrs(xored);
         }
 
@@ -31,7 +31,7 @@ namespace Fenbevel
             int ret = 0;
             for (int i = 0; i < 8; i++)
             {
-                int bit = ((byte)(xored & (1 << i)) > 0) ? 1 : 0;
+                int bit = ((xored & (1 << i)) > 0) ? 1 : 0;
                 ret += bit;
             }
             return ret;

@@ -98,17 +98,17 @@ namespace Fenbevel
             }
             catch (Exception)
             {
-                ((TextBox)sender).Foreground = Brushes.Red;
+                tb.Foreground = Brushes.Red;
                 return;
             }
 
             if (addr > maxaddr)
             {
-                ((TextBox)sender).Foreground = Brushes.Red;
+                tb.Foreground = Brushes.Red;
                 return;
             }
             
-            ((TextBox)sender).Foreground = Brushes.White;
+            tb.Foreground = Brushes.White;
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

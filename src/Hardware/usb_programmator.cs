@@ -55,7 +55,7 @@ namespace Fenbevel.Hardware {
         private ushort cmdCounter;
         private byte progTime;
 
-        private Loggers.Ilog log;
+        private Ilog log;
 
         /// <summary>
         /// Stored in tenths of a unit in one byte: 5.0 is stored as 50, and any value above 25.5 is
@@ -258,8 +258,8 @@ namespace Fenbevel.Hardware {
             this.logdbg("SetParamReg=0b" + Convert.ToString(val, 2).PadLeft(8, '0') + "=?");
             this.setCommand(Commands.WRITE_REG);
             // Only the low six bits are sent: 0xFF is sent as 0x3F.
-            this.txBuf[0x27 + 0x2] = (byte)(val & 0x3F);
-            this.logdbg("txBuf[0x29]=" + Convert.ToString(this.txBuf[0x29], 2).PadLeft(8, '0') + "  0x" + this.txBuf[0x27 + 0x02].ToString("X2"));
+            this.txBuf[0x29] = (byte)(val & 0x3F);
+            this.logdbg("txBuf[0x29]=" + Convert.ToString(this.txBuf[0x29], 2).PadLeft(8, '0') + "  0x" + this.txBuf[0x29].ToString("X2"));
             bool retval = this.sendCommand();
             if(!retval) {
                 this.logdbg("SetParamReg=FAIL");

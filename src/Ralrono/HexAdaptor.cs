@@ -74,7 +74,7 @@ namespace Ralrono
                                 str_b = line.Substring(9, size_b * 2);
                                 // Example: data "0001" gives an offset of 0x10000, so a type 0
                                 // record at 0x0010 lands at 0x10010.
-                                maskOffset = (uint)(uint.Parse(str_b, System.Globalization.NumberStyles.HexNumber) << 16);
+                                maskOffset = uint.Parse(str_b, System.Globalization.NumberStyles.HexNumber) << 16;
                                 MaskOffset = maskOffset;
                                 break;
                             case 0:
@@ -82,8 +82,7 @@ namespace Ralrono
                                 byte[] msk = new byte[size_b];
                                 for (int j = 0; j < size_b; j++)
                                 {
-                                    string tempStr = str_b.Substring(j * 2, 2);
-                                    msk[j] = byte.Parse(tempStr, System.Globalization.NumberStyles.HexNumber);
+                                    msk[j] = byte.Parse(str_b.Substring(j * 2, 2), System.Globalization.NumberStyles.HexNumber);
                                     // Absolute address is the record address plus the extended
                                     // offset plus the byte's index within the record.
                                     byteMask.Add(new MaskByte((uint)(addr_s + maskOffset + j), msk[j]));

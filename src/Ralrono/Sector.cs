@@ -158,7 +158,7 @@ namespace Ralrono
                 OPEN_EXISTING, //Открываем только существующее устройство
                 FILE_ATTRIBUTE_NORMAL,
                 0);
-                SetFilePointer(hndl, 0xE00, 0, FILE_BEGIN); //Перемещаемся на сектор 7, 512*7 = 0xE00
+                SetFilePointer(hndl, SECTOR_SIZE * SECTOR_NUMBER, 0, FILE_BEGIN); //Перемещаемся на сектор 7, 512*7 = 0xE00
                 byte[] buf = new byte[SECTOR_SIZE];
                 int numRead = 0; //Количество прочитанных байтов
                 fixed (byte* lpSector = buf) //Указатель на буфер
@@ -220,7 +220,7 @@ namespace Ralrono
                 0);
 
                 //Перемещаемся на сектор 7
-                SetFilePointer(hndl, 0xE00, 0, FILE_BEGIN);
+                SetFilePointer(hndl, SECTOR_SIZE * SECTOR_NUMBER, 0, FILE_BEGIN);
                 byte[] buf = new byte[SECTOR_SIZE];
                 int numRead = 0; //Количество прочитанных байтов
                 fixed (byte* lpSector = buf)
